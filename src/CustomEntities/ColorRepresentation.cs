@@ -1,0 +1,8 @@
+namespace ZALRIVIO.CustomEntities
+{
+    public enum ColorRepresentation
+    {
+        sRGB,
+        Uncalibrated
+    }
+}

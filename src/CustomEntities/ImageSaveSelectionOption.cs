@@ -1,0 +1,8 @@
+namespace ZALRIVIO.CustomEntities
+{
+    public enum ImageSaveSelectionOption
+    {
+        SaveToDiffFolder = 1,
+        Overwrite
+    }
+}

@@ -1,0 +1,13 @@
+namespace ZALRIVIO.CustomEntities
+{
+    /// <summary>
+    /// None is 0 and is the default for an unset field.
+    /// </summary>
+    public enum VerticalRevealMode
+    {
+        None,
+        FromTopToBottom,
+        FromBottomToTop,
+        FromCenterToEdge
+    }
+}
