@@ -9,8 +9,6 @@ using System.Windows;
 using System.Windows.Forms;
 using ZALRIVIO.SingleInstanceCommandArgs;
 using System.ComponentModel;
-using ZALRIVIO.ProxyService.ZalrivioProxyService;
-using ZALRIVIO.ProxyService.ZalrivioProxyService.DataContracts;
 
 namespace ZALRIVIO
 {

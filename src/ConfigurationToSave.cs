@@ -9,6 +9,8 @@ using System.IO;
 using System.Runtime.Serialization;
 using ZALRIVIO.Utilities;
 using ZALRIVIO.CustomEntities;
+using ZALRIVIO.Licence;
+using ZALRIVIO.Schema;
 
 #endregion
 

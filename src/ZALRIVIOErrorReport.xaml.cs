@@ -8,8 +8,6 @@ namespace ZALRIVIO
 
     using ZALRIVIO.CustomEntities;
 
-    using Microsoft.Windows.Controls;
-
     /// <summary>
     /// Interaction logic for ZALRIVIOErrorReport.xaml
     /// </summary>

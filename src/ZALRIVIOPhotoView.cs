@@ -22,6 +22,7 @@ using System.Windows.Interop;
 using ZALRIVIO.Utilities;
 using CustomWindowDialog;
 using ZALRIVIO.Licence;
+using ZALRIVIO.Schema;
 using ZALRIVIO.Wizard;
 using System.Windows.Threading;
 
@@ -1500,7 +1501,7 @@ namespace ZALRIVIO
             if (_imageViewEntity != null)
             {
                 string originalImagePath = _imageViewEntity.OriginalImagePath;
-                ExifEntity exif = _imageViewEntity.ExifData;
+                ExifMetadata exif = _imageViewEntity.ExifData;
                 ActualPhoto originalPhoto = new ActualPhoto(originalImagePath, Properties.Resources.PhotoCaptionBefore);
                 ActualPhoto changedPhoto = new ActualPhoto(originalImagePath, Properties.Resources.PhotoCaptionAfter);
                 // After the original file is overwritten, both sides show that file, since before

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Xml.Schema;
 
-namespace ZALRIVIO.AutoUpdate
+namespace ZALRIVIO.SerializationExtensions
 {
     public static class SerializationHelper
     {

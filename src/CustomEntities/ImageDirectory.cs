@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZALRIVIO.ImageHelpers;
 using System.IO;
 using System.Windows;
-using ZALRIVIO.Managers;
 using System.ComponentModel;
 
 namespace ZALRIVIO.CustomEntities

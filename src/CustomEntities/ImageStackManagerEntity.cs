@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Windows;
+using ZALRIVIORsdkTools;
 
 namespace ZALRIVIO.CustomEntities
 {
@@ -110,7 +111,7 @@ namespace ZALRIVIO.CustomEntities
 
             if (isOriImageRotated && isChangedImageRotated != false)
             {
-                var newRotatedImage = new ImageStateEntity(rotatedOriImage, rotatedChImage, ImageCorrectedMode.Rotated, togglePreviousVisiblity: true);
+                var newRotatedImage = new ImageStateEntity(rotatedOriImage, rotatedChImage, ImageCorrectedMode.Rotated, isCorrected: true);
                 List<string> pushErr = null;
                 if (!Push(newRotatedImage, out pushErr))
                 {
@@ -341,6 +342,10 @@ namespace ZALRIVIO.CustomEntities
                     if (ZALRIVIO.Utilities.FileUtility.CopyFile(modFilePath, newFilePath, true, out delErr))
                     {
                         isValueSaved = true;
+                        if (IsOverride && OriginalImageOverrided != null)
+                        {
+                            OriginalImageOverrided(this, null);
+                        }
                     }
                     else
                     {

@@ -77,10 +77,10 @@ namespace ZALRIVIO.Licence
 
                 if (!string.IsNullOrEmpty(EncryptedMachineLicenceUniqueId))
                 {
-                    string DecryptedMachineLicenceUniqueId = CryptograpyUtility.Decrypt(EncryptedMachineLicenceUniqueId);
+                    string DecryptedMachineLicenceUniqueId = CryptographyUtility.Decrypt(EncryptedMachineLicenceUniqueId);
                     string readMachineId, readLicenceKey;
                     readMachineId = DecryptedMachineLicenceUniqueId.Substring(0, DecryptedMachineLicenceUniqueId.IndexOf("zalrivio"));
-                    readLicenceKey = DecryptedMachineLicenceUniqueId.Substring(DecryptedMachineLicenceUniqueId.IndexOf("zalrivio") + 5);
+                    readLicenceKey = DecryptedMachineLicenceUniqueId.Substring(DecryptedMachineLicenceUniqueId.IndexOf("zalrivio") + "zalrivio".Length);
 
                     CurrentMachineRegistration.MachineId = readMachineId;
                     CurrentMachineRegistration.LicenceKey = readLicenceKey;
@@ -448,9 +448,9 @@ namespace ZALRIVIO.Licence
                 }
 
                 //New method to validate machine Usage, in case of network connectivity only: Checks the status of Registration from the webserver for newer devices.
-                string DecryptedMachineLicenceUniqueId = CryptograpyUtility.Decrypt(EncryptedMachineLicenceUniqueId);
+                string DecryptedMachineLicenceUniqueId = CryptographyUtility.Decrypt(EncryptedMachineLicenceUniqueId);
                 string machineId = DecryptedMachineLicenceUniqueId.Substring(0, DecryptedMachineLicenceUniqueId.IndexOf("zalrivio"));
-                string licenceKey = DecryptedMachineLicenceUniqueId.Substring(DecryptedMachineLicenceUniqueId.IndexOf("zalrivio") + 5);
+                string licenceKey = DecryptedMachineLicenceUniqueId.Substring(DecryptedMachineLicenceUniqueId.IndexOf("zalrivio") + "zalrivio".Length);
 
 
                 if (string.Compare(machineId, MachineId, true) == 0 && !string.IsNullOrEmpty(licenceKey))
@@ -499,7 +499,7 @@ namespace ZALRIVIO.Licence
         {
            //Write only after successful web client communication. Otherwise dont.
 
-            string encryptedString = CryptograpyUtility.Encrypt(machineId + "zalrivio" + licenceKey);
+            string encryptedString = CryptographyUtility.Encrypt(machineId + "zalrivio" + licenceKey);
 
             if (ProtectedLicenceInfo.WriteToLicence(encryptedString))
             {

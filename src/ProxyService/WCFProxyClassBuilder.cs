@@ -22,6 +22,14 @@ namespace ZALRIVIO.ProxyService
         {
         }
 
+        /// <summary>
+        /// Emits a subclass of another base class that has a Channel property of TInterface.
+        /// </summary>
+        public WCFProxyClassBuilder(Type baseClass, string typeName)
+            : base(baseClass, typeName)
+        {
+        }
+
         protected override void GenerateMethodImpl(MethodInfo method, Type[] parameterTypes, ILGenerator iLGenerator)
         {
             // Load this on to the stack

@@ -64,7 +64,7 @@ namespace ZALRIVIO.ProxyService
         /// </summary>
         private void ZalrivioProxyClient_ProxyCreated( IClientBase proxy )
         {
-            proxy.Endpoint.Address = new EndpointAddress( new Uri( "https://licensing.example/Webservice/LicenceService.svc" ) );
+            proxy.Endpoint.Address = new EndpointAddress( new Uri( Properties.Settings.Default.LicenceServiceUrl ) );
             proxy.ClientCredentials.UserName.UserName = "SERVICE_USER_NAME";
             proxy.ClientCredentials.UserName.Password = "SERVICE_PASSWORD";
         }

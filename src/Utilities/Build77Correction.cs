@@ -137,11 +137,10 @@ namespace ZALRIVIO.Utilities
 
                         byte[] ImageData = new byte[bmpData.Width * bmpData.Height];
                         System.Runtime.InteropServices.Marshal.Copy(ptr, ImageData, 0, (bmpData.Width * bmpData.Height));
-                        bitmap.UnlockBits(bmpData);
 
                         // Stride was just set to a positive row length, so this gives
-                        // ZALRIVIO_ROW_ORDER_UP for any non-empty image.
-                        ZALRIVIOBitmapRowOrder bitmapRowOrder = bmpData.Stride < 0 ? ZALRIVIOBitmapRowOrder.ZALRIVIO_ROW_ORDER_DOWN : ZALRIVIOBitmapRowOrder.ZALRIVIO_ROW_ORDER_UP;
+                        // ZALRIVIO_TOP_Row_First for any non-empty image.
+                        ZALRIVIOBitmapRowOrder bitmapRowOrder = bmpData.Stride < 0 ? ZALRIVIOBitmapRowOrder.ZALRIVIO_BOTTOM_Row_First : ZALRIVIOBitmapRowOrder.ZALRIVIO_TOP_Row_First;
                         // The marshaller keeps the delegate alive only for this synchronous call,
                         // so the library must not call it back afterwards.
                         ZALRIVIOCallBackDelegate pass_func = new ZALRIVIOCallBackDelegate(ZALRIVIOCallBackFun);
@@ -151,21 +150,12 @@ namespace ZALRIVIO.Utilities
                             bitmap.Width, bitmap.Height, ptr,
                             ZALRIVIOBitmatPixelFormat.ZALRIVIO_BGR8,
                             bitmapRowOrder, 4, pass_func, 0);
+                        // The bits stay locked while the library works on them; unlocking a
+                        // ReadWrite lock writes the corrected pixels back into the bitmap.
+                        bitmap.UnlockBits(bmpData);
 
-                        if (result == ZALRIVIOError.ZALRIVIO_ERR_NONE)
+                        if (result == ZALRIVIOError.ZALRIVIO_OK)
                         {
-                            // With WriteOnly and UserInputBuffer, GDI+ copies from this Scan0 into
-                            // the bitmap on UnlockBits. The stride must therefore match the padded
-                            // layout the library wrote.
-                            BitmapData bmpDataa = new BitmapData();
-                            bmpDataa.Height = bitmap.Height;
-                            bmpDataa.Width = bitmap.Width;
-                            bmpDataa.Stride = CalcAlignedBytesPerRow(rect.Width, 4);
-                            bmpDataa.PixelFormat = PixelFormat.Format24bppRgb;
-                            bmpDataa.Scan0 = ptr;
-                            var newBmpData = bitmap.LockBits(rect, ImageLockMode.WriteOnly | ImageLockMode.UserInputBuffer, PixelFormat.Format24bppRgb, bmpDataa);
-                            bitmap.UnlockBits(newBmpData);
-
                             // The extension check ignores case. Only .tif and .tiff keep the
                             // chosen compression; any other file uses the plain Save overload.
                             if (string.Compare(System.IO.Path.GetExtension(oldImagePath), ".tif", true) == 0 ||
@@ -203,7 +193,7 @@ namespace ZALRIVIO.Utilities
                             else
                                 bitmap.Save(newImagePath);
 
-                            // True only when the library reported ZALRIVIO_ERR_NONE and the save did
+                            // True only when the library reported ZALRIVIO_OK and the save did
                             // not throw.
                             return true;
                         }
@@ -261,14 +251,14 @@ namespace ZALRIVIO.Utilities
 
                 System.Runtime.InteropServices.Marshal.Copy(ptr, ImageData, 0, bmpData.Width * _bitmap.Height);
 
-                ZALRIVIOBitmapRowOrder bitmapRowOrder = bmpData.Stride < 0 ? ZALRIVIOBitmapRowOrder.ZALRIVIO_ROW_ORDER_DOWN : ZALRIVIOBitmapRowOrder.ZALRIVIO_ROW_ORDER_UP;
+                ZALRIVIOBitmapRowOrder bitmapRowOrder = bmpData.Stride < 0 ? ZALRIVIOBitmapRowOrder.ZALRIVIO_BOTTOM_Row_First : ZALRIVIOBitmapRowOrder.ZALRIVIO_TOP_Row_First;
 
                 ZALRIVIOError bitmapResult = ZALRIVIOSetBitmap(_anZALRIVIOSessionPtr,
                     _bitmap.Width, _bitmap.Height, ptr,
                     ZALRIVIOBitmatPixelFormat.ZALRIVIO_BGR8,
                     bitmapRowOrder, 4);
 
-                if (bitmapResult == ZALRIVIOError.ZALRIVIO_ERR_NONE)
+                if (bitmapResult == ZALRIVIOError.ZALRIVIO_OK)
                 {
                     result = true;
                 }
@@ -285,8 +275,8 @@ namespace ZALRIVIO.Utilities
             bool result = false;
 
             ZALRIVIOError err = ZALRIVIODetectRedEyeAtPoint(_anZALRIVIOSessionPtr, pointX, pointY, circle);
-            // Only ZALRIVIO_ERR_NONE counts as a detection.
-            if (err == ZALRIVIOError.ZALRIVIO_ERR_NONE)
+            // Only ZALRIVIO_OK counts as a detection.
+            if (err == ZALRIVIOError.ZALRIVIO_OK)
             {
                 result = true;
             }
@@ -302,7 +292,7 @@ namespace ZALRIVIO.Utilities
             IntPtr p = IntPtr.Zero;
             // If this runs before ZALRIVIOSetBitmap has stored _bitmap, the code below throws on the
             // null bitmap.
-            if (ZALRIVIOCorrectDetectedRedEye(_anZALRIVIOSessionPtr) == ZALRIVIOError.ZALRIVIO_ERR_NONE)
+            if (ZALRIVIOCorrectDetectedRedEye(_anZALRIVIOSessionPtr) == ZALRIVIOError.ZALRIVIO_OK)
             {
                 try
                 {

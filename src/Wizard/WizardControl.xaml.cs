@@ -113,6 +113,7 @@ namespace ZALRIVIO.Wizard
                 // appears and the first page stays.
                 if (!string.IsNullOrEmpty(_uiSelectedFolderPath.Text) && Directory.Exists(_uiSelectedFolderPath.Text))
                 {
+                    DirectoryFullPath = _uiSelectedFolderPath.Text;
                     _uiFirstPageGrid.Visibility = Visibility.Collapsed;
                     _uiSecondPageGrid.Visibility = Visibility.Visible;
 

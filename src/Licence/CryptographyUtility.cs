@@ -6,7 +6,7 @@ using System.Security.Cryptography;
 
 namespace ZALRIVIO.Licence
 {
-  public sealed class CryptograpyUtility
+  public sealed class CryptographyUtility
   {
     private const string KeyForEncryption = "REPLACE_WITH_ENCRYPTION_KEY";
 
