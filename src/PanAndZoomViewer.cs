@@ -39,8 +39,6 @@ namespace ZALRIVIO
         public PanAndZoomViewer()
         {
             ZoomLevel = MinimumZoom;
-            // A background lets the empty parts of the viewer take the mouse too.
-            Background = Brushes.Transparent;
         }
 
         protected override void OnContentChanged(object oldContent, object newContent)
