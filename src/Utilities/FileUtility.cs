@@ -59,7 +59,7 @@ namespace ZALRIVIO.Utilities
         /// <param name="filePath">File Path</param>
         public static void SaveImageData(byte[] imageBytes, string filePath)
         {
-            using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write))
+            using (FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write))
             {
                 fs.Write(imageBytes, 0, imageBytes.Length);
             }
@@ -121,7 +121,7 @@ namespace ZALRIVIO.Utilities
                 {
                     using (Stream stream = httpResponse.GetResponseStream())
                     {
-                        using (FileStream fs = new FileStream(destinationFileName, FileMode.OpenOrCreate, FileAccess.Write))
+                        using (FileStream fs = new FileStream(destinationFileName, FileMode.Create, FileAccess.Write))
                         {
                             byte[] buffer = new byte[4096];
                             int bytesRead;
@@ -367,7 +367,7 @@ namespace ZALRIVIO.Utilities
             errorMsg = string.Empty;
             try
             {
-                File.Copy(fromFilePath, toFilePath, true);
+                File.Copy(fromFilePath, toFilePath, overrite);
                 return true;
             }
             catch (Exception ex)
@@ -392,10 +392,19 @@ namespace ZALRIVIO.Utilities
                 var resultant = Directory.GetAccessControl(dirFullPath).GetAccessRules(true, true, typeof(SecurityIdentifier));
                 foreach (FileSystemAccessRule accessRule in resultant)
                 {
-                    if (identifier.CompareTo(accessRule.IdentityReference as SecurityIdentifier) == 0 &&
-                        accessRule.FileSystemRights.CompareTo(FileSystemRights.Write) == 0)
+                    // Modify and FullControl include every Write right; a rule that denies any of
+                    // them wins.
+                    if (identifier.CompareTo(accessRule.IdentityReference as SecurityIdentifier) == 0)
                     {
-                        isWriteAccessAllowed = true;
+                        if (accessRule.AccessControlType == AccessControlType.Deny &&
+                            (accessRule.FileSystemRights & FileSystemRights.Write) != 0)
+                        {
+                            return false;
+                        }
+                        if ((accessRule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write)
+                        {
+                            isWriteAccessAllowed = true;
+                        }
                     }
                 }
             }

@@ -26,5 +26,28 @@ namespace ZALRIVIO.Tests
 
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void AWriteReplacesAllOfALargerFileAndACopyOverwritesOnlyWhenAsked()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string first = Path.Combine(folder, "first.jpg"), second = Path.Combine(folder, "second.jpg");
+            File.WriteAllText(first, "a longer picture");
+            File.WriteAllText(second, "kept");
+            byte[] picture = { 1, 2, 3 };
+
+            FileUtility.SaveImageData(picture, first);
+            Assert.Equal(picture, File.ReadAllBytes(first));
+
+            string errMsg;
+            Assert.False(FileUtility.CopyFile(first, second, false, out errMsg));
+            Assert.NotEqual(string.Empty, errMsg);
+            Assert.Equal("kept", File.ReadAllText(second));
+            Assert.True(FileUtility.CopyFile(first, second, true, out errMsg));
+            Assert.Equal(picture, File.ReadAllBytes(second));
+
+            Directory.Delete(folder, true);
+        }
     }
 }

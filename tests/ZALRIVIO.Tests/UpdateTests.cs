@@ -35,6 +35,8 @@ namespace ZALRIVIO.Tests
                 Assert.Equal("msi", update.UpdateManifest.FileExtension);
 
                 string target = Path.GetTempFileName();
+                // An older, larger download left at the same path.
+                File.WriteAllBytes(target, new byte[Installer.Length * 2]);
                 string errMsg;
                 Assert.True(FileUtility.SaveFileFromURL(update.UpdateManifest.DownloadLink, target, out errMsg));
                 Assert.Equal(Installer, File.ReadAllBytes(target));
