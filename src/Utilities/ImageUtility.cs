@@ -40,16 +40,22 @@ namespace ZALRIVIO.Utilities
 
         public static bool SaveChangedImage(string newImagePathToSave, BitmapFrame src)
         {
+            // A photo whose file is missing gives no frame, and nothing is written.
+            if (src == null)
+            {
+                return false;
+            }
             // Always encodes as JPEG, whatever the target extension is.
             JpegBitmapEncoder encoder = new JpegBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(src));
 
             // 260 and 248 are the .NET Framework limits for a full file path and a directory path.
-            // A longer path returns false without writing anything.
-            if (newImagePathToSave.Length < 260)
+            // An empty or longer path, or one with no directory, returns false without writing
+            // anything.
+            if (!string.IsNullOrEmpty(newImagePathToSave) && newImagePathToSave.Length < 260)
             {
                 var dir = Path.GetDirectoryName(newImagePathToSave);
-                if (dir.Length < 248)
+                if (!string.IsNullOrEmpty(dir) && dir.Length < 248)
                 {
                     var directoryInfo = new DirectoryInfo(dir);
 
@@ -104,32 +110,32 @@ namespace ZALRIVIO.Utilities
             {
                 try
                 {
-                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(imagePath);
-                    int count = bitmap.GetFrameCount(System.Drawing.Imaging.FrameDimension.Page);
-
-                    if (count > 1)
+                    // Disposing the bitmap closes the file, so it can be saved over or deleted.
+                    using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(imagePath))
                     {
-                        return true;
-                    }
-                    else
-                    {
-                        PropertyItem[] pi = bitmap.PropertyItems;
+                        int count = bitmap.GetFrameCount(System.Drawing.Imaging.FrameDimension.Page);
 
-                        byte[] compressionArray = pi.Single(i => i.Id == 259).Value;
-
-                        // Sums the tag's bytes. For example, LZW is stored little-endian as {5,
-                        // 0}, which sums to 5.
-                        foreach (byte s in compressionArray)
+                        if (count > 1)
                         {
-                            compressionValueId = compressionValueId + Convert.ToInt32(s.ToString());
+                            return true;
                         }
-
-                        if (compressionValueId == 0)
+                        else
                         {
-                            // 1 is TIFF's number for no compression.
-                            compressionValueId = 1;
+                            PropertyItem[] pi = bitmap.PropertyItems;
+
+                            byte[] compressionArray = pi.Single(i => i.Id == 259).Value;
+
+                            // The tag is a little-endian SHORT. For example, PackBits is stored as
+                            // {5, 128}, which is 32773.
+                            compressionValueId = BitConverter.ToUInt16(compressionArray, 0);
+
+                            if (compressionValueId == 0)
+                            {
+                                // 1 is TIFF's number for no compression.
+                                compressionValueId = 1;
+                            }
+                            return false;
                         }
-                        return false;
                     }
                 }
                 catch
