@@ -12,7 +12,8 @@ namespace ZALRIVIO.Utilities
     /// <summary>
     /// Wraps one native red-eye session for its lifetime. For manual correction the calls must run
     /// in order: ZALRIVIOSetBitmap, then ZALRIVIODetectRedEyeAtPoint, then ZALRIVIOCorrectDetectedRedEye,
-    /// because the last one writes back into the bitmap the first one loaded.
+    /// because the last one writes back into the bitmap the first one loaded and saves it to the
+    /// path it is given.
     /// </summary>
     public class Build77Correction : IDisposable
     {
@@ -98,6 +99,9 @@ namespace ZALRIVIO.Utilities
 
         //Stores bitmap.
         Bitmap _bitmap;
+
+        //Pixels of _bitmap, locked while the session holds a reference to them.
+        BitmapData _bitmapData;
 
         #endregion
 
@@ -237,13 +241,16 @@ namespace ZALRIVIO.Utilities
             var result = false;
             if (File.Exists(oldImagePath))
             {
+                // The previous bitmap, with the file it keeps open, is released first.
+                ReleaseBitmap();
                 // _bitmap is kept for ZALRIVIOCorrectDetectedRedEye. A bitmap from Bitmap.FromFile
                 // keeps its source file open while it lives.
                 _bitmap = (Bitmap)Bitmap.FromFile(oldImagePath);
 
                 Rectangle rect = new Rectangle(0, 0, _bitmap.Width, _bitmap.Height);
 
-                BitmapData bmpData = _bitmap.LockBits(rect, ImageLockMode.ReadWrite, _bitmap.PixelFormat);
+                // Locked as 24bpp, the blue-green-red layout that ZALRIVIO_BGR8 declares below.
+                BitmapData bmpData = _bitmap.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 
                 IntPtr ptr = bmpData.Scan0;
 
@@ -258,13 +265,13 @@ namespace ZALRIVIO.Utilities
                     ZALRIVIOBitmatPixelFormat.ZALRIVIO_BGR8,
                     bitmapRowOrder, 4);
 
+                // The session keeps a reference to the pixels, so they stay locked until the
+                // correction or the next bitmap.
+                _bitmapData = bmpData;
                 if (bitmapResult == ZALRIVIOError.ZALRIVIO_OK)
                 {
                     result = true;
                 }
-                // Unlocked only after ZALRIVIOSetBitmap, so the pixel buffer stays locked while the
-                // library reads it.
-                _bitmap.UnlockBits(bmpData);
             }
             return result;
         }
@@ -284,9 +291,9 @@ namespace ZALRIVIO.Utilities
         }
 
         /// <summary>
-        /// Correcting the detected red eye.
+        /// Correcting the detected red eye, and saving the corrected picture to newImagePath.
         /// </summary>
-        public bool ZALRIVIOCorrectDetectedRedEye()
+        public bool ZALRIVIOCorrectDetectedRedEye(string newImagePath)
         {
             bool result = false;
             IntPtr p = IntPtr.Zero;
@@ -316,11 +323,12 @@ namespace ZALRIVIO.Utilities
                     Marshal.Copy(ImageData, 0, p, DataSize);
                     bmpData.Scan0 = p;
                     Rectangle rect = new Rectangle(0, 0, _bitmap.Width, _bitmap.Height);
+                    _bitmap.UnlockBits(_bitmapData);
+                    _bitmapData = null;
                     var newData = _bitmap.LockBits(rect, ImageLockMode.WriteOnly | ImageLockMode.UserInputBuffer, PixelFormat.Format24bppRgb, bmpData);
                     _bitmap.UnlockBits(newData);
-                    string filePath = @"C:\Temp.jpg";
 
-                    _bitmap.Save(filePath);
+                    _bitmap.Save(newImagePath);
                     result = true;
                 }
                 finally
@@ -344,6 +352,22 @@ namespace ZALRIVIO.Utilities
             // Releases the native session from the constructor; the pointer must not be used after
             // this.
             ZALRIVIODeleteSession(_anZALRIVIOSessionPtr);
+            ReleaseBitmap();
+        }
+
+        //Unlocks and disposes the bitmap of the manual correction, if any.
+        private void ReleaseBitmap()
+        {
+            if (_bitmapData != null)
+            {
+                _bitmap.UnlockBits(_bitmapData);
+                _bitmapData = null;
+            }
+            if (_bitmap != null)
+            {
+                _bitmap.Dispose();
+                _bitmap = null;
+            }
         }
 
         #endregion
