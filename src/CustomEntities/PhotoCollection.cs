@@ -72,8 +72,11 @@ namespace ZALRIVIO.CustomEntities
 
         private void workerProcess_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A scan that failed did not reach its own hiding of the dialog, and reports its error.
+            if (e.Error != null)
+                ((App)Application.Current).GlobalZalrivioProgressDialog.HideProgressDialogCrossThread();
             if (PhotoListUpdated != null)
-                PhotoListUpdated(this, new ThreadProgressEventArgs(false, "Image Loading Completed."));
+                PhotoListUpdated(this, new ThreadProgressEventArgs(false, e.Error == null ? "Image Loading Completed." : e.Error.Message));
         }
 
         private void workerProcess_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -86,9 +89,10 @@ namespace ZALRIVIO.CustomEntities
 
         private void workerProcess_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The folder is scanned only while IsLoaded is false. Adding a command-line image also
-            // sets it, so a later scan loads nothing and just hides the progress dialog.
-            if (!IsLoaded)
+            // The folder is scanned only while IsLoaded is false and the folder existed when the
+            // collection was made. Adding a command-line image also sets IsLoaded, so a later scan
+            // loads nothing and just hides the progress dialog.
+            if (!IsLoaded && _imgDirInfo != null)
             {
                 ((App)Application.Current).GlobalZalrivioProgressDialog.ShowProgressDialogCrossThread("Loading...");
                 ((App)Application.Current).GlobalZalrivioProgressDialog.UpdateStatusCrossThread(Resources.Progressbar_LoadImagesStart);
@@ -107,17 +111,18 @@ namespace ZALRIVIO.CustomEntities
                 int loadedImagesCnt = 0;
 
                 // This total is only the denominator for the "n of total" status text; the files
-                // are listed again below.
+                // are listed again below. A three-letter pattern such as *.tif also matches .tiff
+                // files on Windows, so each pattern keeps only the files of its own extension.
                 foreach (string fileType in fileTypes)
                 {
-                    totalFilesCnt += _imgDirInfo.GetFiles(fileType).Count();
+                    totalFilesCnt += _imgDirInfo.GetFiles(fileType).Count(f => string.Compare("*" + f.Extension, fileType, true) == 0);
                 }
 
                 List<FileInfo> allFileinfoList = new List<FileInfo>();
 
                 foreach (string fileType in fileTypes)
                 {
-                    allFileinfoList.AddRange(_imgDirInfo.GetFiles(fileType).ToList());
+                    allFileinfoList.AddRange(_imgDirInfo.GetFiles(fileType).Where(f => string.Compare("*" + f.Extension, fileType, true) == 0).ToList());
                 }
 
                 List<FileInfo> sortOrderedImages = new List<FileInfo>();
@@ -129,8 +134,9 @@ namespace ZALRIVIO.CustomEntities
                     ++loadedImagesCnt;
                     ((App)Application.Current).GlobalZalrivioProgressDialog.UpdateStatusCrossThread(string.Format(Resources.Progressbar_LoadingImages, loadedImagesCnt.ToString(), totalFilesCnt.ToString()));
                     // Paths already in the collection are skipped, and progress is reported only
-                    // for newly considered files.
-                    if (!this.Any(d => d.OriginalImagePath == image.FullName))
+                    // for newly considered files. The collection is read on the UI thread, after
+                    // the Adds queued before it.
+                    if (!((App)Application.Current).Dispatcher.Invoke(new Func<bool>(() => this.Any(d => d.OriginalImagePath == image.FullName))))
                     {
                         int frameIndextoOpen = 1;
 
