@@ -271,25 +271,36 @@ namespace ZALRIVIO
                 ProcessWizard(string.Empty);
             }
 
+            string tempFilePath = string.Empty, actualInputFilePath4SampleJpgFileName = string.Empty;
+            ImageDirectory imgDir = null;
             try
             {
                 // This puts the Error resource image through load and a 90 degree rotation on a
                 // throwaway temp .jpg. Any exception is swallowed so start-up continues. The file
                 // name comes from GetTempFileName with its extension replaced by .jpg.
                 string converterInputDirectoryPath = Path.GetTempPath();
-                string converterInputFileName = Path.GetFileNameWithoutExtension(Path.GetTempFileName()) + ".jpg";
-                string actualInputFilePath4SampleJpgFileName = Path.Combine(converterInputDirectoryPath, converterInputFileName);
+                tempFilePath = Path.GetTempFileName();
+                string converterInputFileName = Path.GetFileNameWithoutExtension(tempFilePath) + ".jpg";
+                actualInputFilePath4SampleJpgFileName = Path.Combine(converterInputDirectoryPath, converterInputFileName);
                 Properties.Resources.Error.Save(actualInputFilePath4SampleJpgFileName);
 
                 string redEyeRemovalErrMsg = string.Empty;
-                ImageDirectory imgDir = new ImageDirectory(System.IO.Path.GetTempPath(), false, null);
+                imgDir = new ImageDirectory(System.IO.Path.GetTempPath(), false, null);
                 imgDir.LoadSelectedImage(new CommandLineArgJob(actualInputFilePath4SampleJpgFileName));
                 imgDir.ThumbNailImages[0].StackManagerImageStateEntity.RotateByAngle(new ImageViewEntity(new ActualPhoto(actualInputFilePath4SampleJpgFileName, string.Empty), null), 90, out redEyeRemovalErrMsg);
-                imgDir.Dispose();
             }
             catch
             { 
                 
+            }
+            finally
+            {
+                // The directory and both throwaway files go, whether or not the rotation worked.
+                if (imgDir != null)
+                    imgDir.Dispose();
+                string deleteErrMsg;
+                FileUtility.DeleteFile(tempFilePath, out deleteErrMsg);
+                FileUtility.DeleteFile(actualInputFilePath4SampleJpgFileName, out deleteErrMsg);
             }
 
             ((App)App.Current).IsApplicationReadyToRecieveCommands = true;
@@ -648,6 +659,7 @@ namespace ZALRIVIO
                     {
                         errMsgsToSend.AddRange(currErrMsgs);
                     }
+                    _zalrivioProgressDialog.HideProgressDialogCrossThread();
                     return false;
                 }
                 _zalrivioProgressDialog.HideProgressDialogCrossThread();
@@ -740,14 +752,13 @@ namespace ZALRIVIO
             if (_uiPanZoomViewerMain.IsLoaded)
             {
                 Point centerPoint = new Point(_uiImageInFocuGrid.ActualWidth / 2, _uiImageInFocuGrid.ActualHeight / 2);
-                // Re-zooms about the new centre after a resize. The slider value is truncated to
-                // an integer, so 2.7 is applied as 2.
-                _uiPanZoomViewerMain.DoZoomPercent((int)_uiZoomSlider.Value, centerPoint, centerPoint);
+                // Re-zooms about the new centre after a resize, at the slider's own value.
+                _uiPanZoomViewerMain.DoZoomPercent(_uiZoomSlider.Value, centerPoint, centerPoint);
             }
             if (_uiPanZoomViewerChange.IsLoaded)
             {
                 Point centerPoint = new Point(_uiImageInFocuGrid.ActualWidth / 2, _uiImageInFocuGrid.ActualHeight / 2);
-                _uiPanZoomViewerChange.DoZoomPercent((int)_uiZoomSlider.Value, centerPoint, centerPoint);
+                _uiPanZoomViewerChange.DoZoomPercent(_uiZoomSlider.Value, centerPoint, centerPoint);
             }
 
             string licencekey = ((App)App.Current).GlobalLicenceManager.CurrentMachineRegistration.LicenceKey;
