@@ -265,10 +265,9 @@ namespace ZALRIVIO
             {
                 String configFileName = "ZALRIVIOConfigSetting.zap";
                 // Assembly plus Machine scope gives one store per assembly identity, shared by all
-                // users of the machine.
-                IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(
-                    IsolatedStorageScope.Assembly | IsolatedStorageScope.Machine, null, null);
-
+                // users of the machine. The store is disposed with the stream.
+                using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(
+                    IsolatedStorageScope.Assembly | IsolatedStorageScope.Machine, null, null))
                 // FileMode.Create overwrites the previous settings file.
                 using (Stream stream = new IsolatedStorageFileStream(configFileName, FileMode.Create, isoStore))
                 {
@@ -287,30 +286,32 @@ namespace ZALRIVIO
             ZALRIVIOConfigSchemaEntity configurationEntity = new ZALRIVIOConfigSchemaEntity();
 
             String configFileName = "ZALRIVIOConfigSetting.zap";
-            IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(
-                    IsolatedStorageScope.Assembly | IsolatedStorageScope.Machine, null, null);
-            // The exact file name is used as the search pattern, so the result is non-empty only
-            // when that file is present.
-            String[] fileNames = isoStore.GetFileNames(configFileName);
-
-            if (fileNames.Length > 0)
+            using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(
+                    IsolatedStorageScope.Assembly | IsolatedStorageScope.Machine, null, null))
             {
-                using (Stream stream = new IsolatedStorageFileStream(configFileName, FileMode.Open, isoStore))
+                // The exact file name is used as the search pattern, so the result is non-empty
+                // only when that file is present.
+                String[] fileNames = isoStore.GetFileNames(configFileName);
+
+                if (fileNames.Length > 0)
                 {
-                    if (stream != null)
+                    using (Stream stream = new IsolatedStorageFileStream(configFileName, FileMode.Open, isoStore))
                     {
-                        DataContractSerializer serializer = new DataContractSerializer(typeof(ZALRIVIOConfigSchemaEntity));
-                        // Only serialization and XML errors are swallowed. I/O or access errors
-                        // still propagate.
-                        try
+                        if (stream != null)
                         {
-                            configurationEntity = (ZALRIVIOConfigSchemaEntity)serializer.ReadObject(stream);
-                        }
-                        catch (SerializationException)
-                        {
-                        }
-                        catch (XmlException)
-                        {
+                            DataContractSerializer serializer = new DataContractSerializer(typeof(ZALRIVIOConfigSchemaEntity));
+                            // Only serialization and XML errors are swallowed. I/O or access errors
+                            // still propagate.
+                            try
+                            {
+                                configurationEntity = (ZALRIVIOConfigSchemaEntity)serializer.ReadObject(stream);
+                            }
+                            catch (SerializationException)
+                            {
+                            }
+                            catch (XmlException)
+                            {
+                            }
                         }
                     }
                 }

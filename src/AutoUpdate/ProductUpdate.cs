@@ -46,9 +46,12 @@ namespace ZALRIVIO.AutoUpdate
                 webRequest.Method = "GET";
                 webRequest.Timeout = 60000;
 
-                HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse();
-                StreamReader productUpdateFile = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-                string serializedText = productUpdateFile.ReadToEnd();
+                string serializedText;
+                using (HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse())
+                using (StreamReader productUpdateFile = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                {
+                    serializedText = productUpdateFile.ReadToEnd();
+                }
 
                 if (!string.IsNullOrEmpty(serializedText))
                 {

@@ -87,6 +87,9 @@ namespace ZALRIVIO.CustomEntities
             {
                 _image = value;
                 OnPropertyChanged("Image");
+                // Caption and HasImage depend on the image, so bindings must re-read them.
+                OnPropertyChanged("Caption");
+                OnPropertyChanged("HasImage");
             }
         }
 

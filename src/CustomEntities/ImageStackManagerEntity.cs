@@ -164,7 +164,8 @@ namespace ZALRIVIO.CustomEntities
                             {
                                 // When no red eye was found, the engine's output is replaced by a
                                 // copy of the current changed image. A step is still pushed, so
-                                // eZALRIVIO counts as applied for the next call.
+                                // eZALRIVIO counts as applied for the next call; a failed copy
+                                // pushes nothing and gives its error.
                                 if (noOfRedEyeCorrected < 1)
                                 {
 
@@ -177,7 +178,10 @@ namespace ZALRIVIO.CustomEntities
                                     {
                                         newPathToSave = FileUtility.GetNewTempDirPathToSaveImage(OriginalImageStateEntity.ImageFilePath, contextString);
                                     }
-                                    FileUtility.CopyFile(changedImageFilePath, newPathToSave, true, out delErr);
+                                    if (!FileUtility.CopyFile(changedImageFilePath, newPathToSave, true, out errorMessage))
+                                    {
+                                        break;
+                                    }
                                 }
                                 var correctedImageS = new ImageStateEntity(originalImageFilePath, newPathToSave, imgCorrMode, true);
                                 List<string> pushErr = null;

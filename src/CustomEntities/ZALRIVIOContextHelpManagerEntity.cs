@@ -35,6 +35,7 @@ namespace ZALRIVIO.CustomEntities {
                     _isContextHelpShown = value;
 
                     // Caption and HelpText depend on visibility, so bindings must re-read them.
+                    OnPropertyChanged("IsContextHelpShown");
                     OnPropertyChanged("IsContextHelpHidden");
                     OnPropertyChanged("Caption");
                     OnPropertyChanged("HelpText");

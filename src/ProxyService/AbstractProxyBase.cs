@@ -79,18 +79,21 @@ namespace ZALRIVIO.ProxyService
         /// </summary>
         protected void RaiseDataFetchProcess( bool isInProcess )
         {
+            // Local copies keep another thread's unsubscribe between the check and the call from
+            // causing a null call.
+            EventHandler started = dataFetchingStarted, complete = dataFetchingComplete;
             if (isInProcess)
             {
-                if (dataFetchingStarted != null)
-                    dataFetchingStarted( this, new EventArgs() );
+                if (started != null)
+                    started( this, new EventArgs() );
             }
-            else if (dataFetchingComplete != null)
-                dataFetchingComplete( this, new EventArgs() );
+            else if (complete != null)
+                complete( this, new EventArgs() );
         }
 
         /// <summary>
-        /// A faulted channel throws on Close, so only an opened one is closed; any other state is
-        /// only traced.
+        /// A faulted channel throws on Close, so only an opened one is closed and a faulted one is
+        /// aborted; any other state is only traced.
         /// </summary>
         public virtual void CloseProxy()
         {
@@ -99,6 +102,10 @@ namespace ZALRIVIO.ProxyService
                 if (BaseProxy.State == CommunicationState.Opened)
                 {
                     BaseProxy.Close();
+                }
+                else if (BaseProxy.State == CommunicationState.Faulted)
+                {
+                    BaseProxy.Abort();
                 }
                 else
                 {

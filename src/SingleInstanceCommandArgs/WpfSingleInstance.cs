@@ -69,12 +69,18 @@ namespace ZALRIVIO.SingleInstanceCommandArgs
                 updateChannel.IsSecured = true;
 
                 ChannelServices.RegisterChannel(updateChannel, true);
-                InstanceProxy updateProxy = Activator.GetObject(typeof(InstanceProxy), string.Format("ipc://{0}{1}/{1}", Environment.MachineName, uri)) as InstanceProxy;
+                try
+                {
+                    InstanceProxy updateProxy = Activator.GetObject(typeof(InstanceProxy), string.Format("ipc://{0}{1}/{1}", Environment.MachineName, uri)) as InstanceProxy;
 
-                if (updateProxy != null)
-                    updateProxy.SetCommandLineArgs(false, args[1]);
-
-                ChannelServices.UnregisterChannel(updateChannel);
+                    if (updateProxy != null)
+                        updateProxy.SetCommandLineArgs(false, args[1]);
+                }
+                finally
+                {
+                    // Unregistered also when the call to the first instance throws.
+                    ChannelServices.UnregisterChannel(updateChannel);
+                }
             }
         }
 
@@ -84,9 +90,9 @@ namespace ZALRIVIO.SingleInstanceCommandArgs
             ChannelServices.RegisterChannel(IpcServer, true);
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(InstanceProxy), uri, WellKnownObjectMode.Singleton);
 
-            //remove the remote handle when the application exits
-            Process proc = Process.GetCurrentProcess();
-            proc.Exited += ((d, e) =>
+            //remove the remote handle when the application exits; a process's own Exited event
+            //never fires in that process
+            AppDomain.CurrentDomain.ProcessExit += ((d, e) =>
             {
                 ChannelServices.UnregisterChannel(IpcServer);
             });
