@@ -4,7 +4,6 @@ using System.Windows;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting;
-using System.Diagnostics;
 
 namespace ZALRIVIO.SingleInstanceCommandArgs
 {
