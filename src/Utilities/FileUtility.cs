@@ -116,18 +116,20 @@ namespace ZALRIVIO.Utilities
 
             try
             {
-                HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
-                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
+                using (HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse())
                 {
-                    using (Stream stream = httpResponse.GetResponseStream())
+                    if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        using (FileStream fs = new FileStream(destinationFileName, FileMode.Create, FileAccess.Write))
+                        using (Stream stream = httpResponse.GetResponseStream())
                         {
-                            byte[] buffer = new byte[4096];
-                            int bytesRead;
-                            while (0 < (bytesRead = stream.Read(buffer, 0, buffer.Length)))
+                            using (FileStream fs = new FileStream(destinationFileName, FileMode.Create, FileAccess.Write))
                             {
-                                fs.Write(buffer, 0, bytesRead);
+                                byte[] buffer = new byte[4096];
+                                int bytesRead;
+                                while (0 < (bytesRead = stream.Read(buffer, 0, buffer.Length)))
+                                {
+                                    fs.Write(buffer, 0, bytesRead);
+                                }
                             }
                         }
                     }
