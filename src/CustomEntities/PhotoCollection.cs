@@ -138,13 +138,13 @@ namespace ZALRIVIO.CustomEntities
                     // the Adds queued before it.
                     if (!((App)Application.Current).Dispatcher.Invoke(new Func<bool>(() => this.Any(d => d.OriginalImagePath == image.FullName))))
                     {
-                        int frameIndextoOpen = 1;
+                        int compressionLevel = 1;
 
-                        // IsIgnoreTiff also supplies, through its out parameter, the frame to
-                        // open, replacing the default of 1.
-                        if (!ImageUtility.IsIgnoreTiff(image.FullName, out frameIndextoOpen))
+                        // IsIgnoreTiff also supplies, through its out parameter, the TIFF
+                        // compression, replacing the default of 1.
+                        if (!ImageUtility.IsIgnoreTiff(image.FullName, out compressionLevel))
                         {
-                            PhotoSnapShot selPic = PhotoSnapShotGenerator.GeneratePhotoSnapShot(image.FullName, frameIndextoOpen);
+                            PhotoSnapShot selPic = PhotoSnapShotGenerator.GeneratePhotoSnapShot(image.FullName, compressionLevel);
 
                             if (selPic != null)
                             {
@@ -173,10 +173,10 @@ namespace ZALRIVIO.CustomEntities
         {
             if (!this.Any(d => d.OriginalImagePath == job.Filepath))
             {
-                int frameIndextoOpen = 1;
-                if (!ImageUtility.IsIgnoreTiff(job.Filepath, out frameIndextoOpen))
+                int compressionLevel = 1;
+                if (!ImageUtility.IsIgnoreTiff(job.Filepath, out compressionLevel))
                 {
-                    PhotoSnapShot imgObj = PhotoSnapShotGenerator.GeneratePhotoSnapShot(job.Filepath, frameIndextoOpen);
+                    PhotoSnapShot imgObj = PhotoSnapShotGenerator.GeneratePhotoSnapShot(job.Filepath, compressionLevel);
 
                     if (imgObj != null)
                     {

@@ -80,9 +80,7 @@ namespace ZALRIVIO.Utilities
         {
             // Always returns true, so an automatic correction is never cancelled from here and
             // progress reports are ignored.
-            bool IsContinue = true;
-
-            return IsContinue;
+            return true;
         }
 
         #endregion
@@ -170,19 +168,18 @@ namespace ZALRIVIO.Utilities
                                 {
                                     var encoderParams = new EncoderParameters();
 
-                                    // The cases follow TIFF compression tag numbers: 3 is CCITT
-                                    // Group 3, 4 is Group 4 and 5 is LZW. Anything else, including
-                                    // the 1 that IsIgnoreTiff gives uncompressed files, saves
-                                    // without compression.
+                                    // The cases follow TIFF compression tag numbers. Anything
+                                    // else, including the CompressionNone that IsIgnoreTiff gives
+                                    // uncompressed files, saves without compression.
                                     switch (compressionLevel)
                                     {
-                                        case 3:
+                                        case (int)TIFFCompression.CompressionCCITT3:
                                             encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionCCITT3);
                                             break;
-                                        case 4:
+                                        case (int)TIFFCompression.CompressionCCITT4:
                                             encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
                                             break;
-                                        case 5:
+                                        case (int)TIFFCompression.CompressionLZW:
                                             encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionLZW);
                                             break;
                                         default:
@@ -221,11 +218,11 @@ namespace ZALRIVIO.Utilities
             // remainder 3, so 1 byte of padding makes 304. InAlignedTo must not be zero, or the
             // modulo throws.
             int bytesPerRow = InNumOfPixels * 3;
-            int lines3 = bytesPerRow % InAlignedTo;
-            if (lines3 != 0)
+            int remainder = bytesPerRow % InAlignedTo;
+            if (remainder != 0)
             {
-                int aligner30 = InAlignedTo - lines3;
-                bytesPerRow += aligner30;
+                int padding = InAlignedTo - remainder;
+                bytesPerRow += padding;
             }
             return bytesPerRow;
         }

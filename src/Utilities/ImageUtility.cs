@@ -131,8 +131,7 @@ namespace ZALRIVIO.Utilities
 
                             if (compressionValueId == 0)
                             {
-                                // 1 is TIFF's number for no compression.
-                                compressionValueId = 1;
+                                compressionValueId = (int)TIFFCompression.CompressionNone;
                             }
                             return false;
                         }
