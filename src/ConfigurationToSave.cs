@@ -22,7 +22,7 @@ namespace ZALRIVIO
     /// </summary>
     public class ConfigurationToSave
     {
-        const string filePath_WebDavCredentials = "ZALRIVIO.dll";
+        const string configurationFileName = "ZALRIVIO.dll";
 
         /// <summary>
         /// The static read and write methods do not rely on this constructor having run.
@@ -60,9 +60,9 @@ namespace ZALRIVIO
             // fetched while it loads.
             xmlDoc.XmlResolver = null;
             
-            if (File.Exists(Path.Combine(_directoryPathToStore, filePath_WebDavCredentials)))
+            if (File.Exists(Path.Combine(_directoryPathToStore, configurationFileName)))
             {
-                using (TextReader txtRdr = File.OpenText(Path.Combine(_directoryPathToStore, filePath_WebDavCredentials)))
+                using (TextReader txtRdr = File.OpenText(Path.Combine(_directoryPathToStore, configurationFileName)))
                 {
                     // Exceptions from decrypting or parsing are not caught here and reach the
                     // caller.
@@ -244,7 +244,7 @@ namespace ZALRIVIO
             }
 
             // CreateText replaces any existing file, so every write stores the full state again.
-            using (TextWriter tw = File.CreateText(Path.Combine(_directoryPathToStore, filePath_WebDavCredentials)))
+            using (TextWriter tw = File.CreateText(Path.Combine(_directoryPathToStore, configurationFileName)))
             {
                 // The whole XML string is encrypted again on top of the per-attribute encryption.
                 tw.Write(CryptographyUtility.Encrypt(root.OuterXml));
@@ -258,10 +258,10 @@ namespace ZALRIVIO
         /// <summary>
         /// This method stores the ZALRIVIOConfigSchemaEntity to IsolatedStorage
         /// </summary>
-        public static void WriteConfigurationToIsolatedStorage(ZALRIVIOConfigSchemaEntity zalriVioConfigSchemaEntity)
+        public static void WriteConfigurationToIsolatedStorage(ZALRIVIOConfigSchemaEntity zalrivioConfigSchemaEntity)
         {
             // A null entity writes nothing and leaves any existing stored file as it is.
-            if (zalriVioConfigSchemaEntity != null)
+            if (zalrivioConfigSchemaEntity != null)
             {
                 String configFileName = "ZALRIVIOConfigSetting.zap";
                 // Assembly plus Machine scope gives one store per assembly identity, shared by all
@@ -272,7 +272,7 @@ namespace ZALRIVIO
                 using (Stream stream = new IsolatedStorageFileStream(configFileName, FileMode.Create, isoStore))
                 {
                     DataContractSerializer serializer = new DataContractSerializer(typeof(ZALRIVIOConfigSchemaEntity));
-                    serializer.WriteObject(stream, zalriVioConfigSchemaEntity);
+                    serializer.WriteObject(stream, zalrivioConfigSchemaEntity);
                 }
             }
         }
@@ -324,7 +324,7 @@ namespace ZALRIVIO
 
         #region Variables
 
-        static string _directoryPathToStore = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).ToString(), "ZALRIVIO");
+        static string _directoryPathToStore = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZALRIVIO");
 
         #endregion
     }

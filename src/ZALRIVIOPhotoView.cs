@@ -34,7 +34,7 @@ namespace ZALRIVIO
     public partial class ZALRIVIOPhotoView : Window
     {
         private bool _isShowWizard = true;
-        private ZALRIVIOContextHelpManagerEntity _zalriVioContextHelpManager;
+        private ZALRIVIOContextHelpManagerEntity _zalrivioContextHelpManager;
         //represents how many images the main editior can show at a given time
         private int _imageThumbNailSizeWidth = 100;
         /// <summary>
@@ -103,7 +103,7 @@ namespace ZALRIVIO
 
         /// <summary>
         /// This runs on a worker thread and must not touch UI elements. It only fills
-        /// _configSchemaEntity and _zalriVioContextHelpManager, and sets _isPrerequisitesLoaded last
+        /// _configSchemaEntity and _zalrivioContextHelpManager, and sets _isPrerequisitesLoaded last
         /// so the UI thread waits for everything above.
         /// </summary>
         private void workerProcess_DoWork(object sender, DoWorkEventArgs e)
@@ -154,7 +154,7 @@ namespace ZALRIVIO
 
             // Value is safe here because IsContextHelpShown was assigned on the line above in
             // every path.
-            _zalriVioContextHelpManager = new ZALRIVIOContextHelpManagerEntity(_configSchemaEntity.IsContextHelpShown.Value);
+            _zalrivioContextHelpManager = new ZALRIVIOContextHelpManagerEntity(_configSchemaEntity.IsContextHelpShown.Value);
             _isPrerequisitesLoaded = true;
         }
 
@@ -224,7 +224,7 @@ namespace ZALRIVIO
                     AddNewDirectory(folder.FolderPath, false, false ,null);
                 }
             }
-            _uiContextHelp.DataContext = _zalriVioContextHelpManager;
+            _uiContextHelp.DataContext = _zalrivioContextHelpManager;
             //make the app be loaded and shown 
             Show();
             //need to place it here , owing to threading constraint
@@ -380,8 +380,8 @@ namespace ZALRIVIO
         {
             // Context help is hidden while the wizard is open and restored afterwards.
             bool? launchWiz = null;
-            bool currentContextHelpState = _zalriVioContextHelpManager.IsContextHelpShown;
-            _zalriVioContextHelpManager.IsContextHelpShown = false;
+            bool currentContextHelpState = _zalrivioContextHelpManager.IsContextHelpShown;
+            _zalrivioContextHelpManager.IsContextHelpShown = false;
             // ShowDialog pumps the dispatcher, so a command-line job can call this again while the
             // wizard is open. That nested call only points the open wizard at the new folder and
             // returns. The outer call reads the result and restores help.
@@ -415,7 +415,7 @@ namespace ZALRIVIO
             // Cleared so the next call creates a fresh wizard instead of taking the nested-call
             // path.
             _wizControl = null;
-            _zalriVioContextHelpManager.IsContextHelpShown = currentContextHelpState;
+            _zalrivioContextHelpManager.IsContextHelpShown = currentContextHelpState;
         }
 
         /// <summary>
@@ -570,7 +570,7 @@ namespace ZALRIVIO
             if (this.IsLoaded)
             {
                 ZALRIVIOConfigSchemaEntity persistConfigSchemaEntity = new ZALRIVIOConfigSchemaEntity();
-                persistConfigSchemaEntity.IsContextHelpShown = _zalriVioContextHelpManager.IsContextHelpShown;
+                persistConfigSchemaEntity.IsContextHelpShown = _zalrivioContextHelpManager.IsContextHelpShown;
                 persistConfigSchemaEntity.IsFolderPaneExpanded = _uidirListExpander.IsExpanded;
                 persistConfigSchemaEntity.IsExifPropertyPaneExpanded = _uiimgPropertiesExpander.IsExpanded;
                 persistConfigSchemaEntity.IsPhotoCollectionPaneExpanded = _uilstImgsExpander.IsExpanded;
@@ -1885,43 +1885,43 @@ namespace ZALRIVIO
             // Both side expanders share one help topic, and so do the mode and toggle panels.
             if (sender == _uidirListExpander || sender == _uiimgPropertiesExpander)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.SidePanes);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.SidePanes);
             }
             else if (sender == _uiImageGrid)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.PicturePane);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.PicturePane);
             }
             else if (sender == _uiModestk || sender == _uiTogglestk)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.DisplaySelection);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.DisplaySelection);
             }
             else if (sender == _uiZoomStk)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.Zoom);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.Zoom);
             }
             else if (sender == _uiRotateAngleStk)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.Rotate);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.Rotate);
             }
             else if (sender == _uiCorrectEyestk)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(GetCurrentCorrectedRedEyeContextHelp());
+                _zalrivioContextHelpManager.ShowContextHelp(GetCurrentCorrectedRedEyeContextHelp());
             }
             else if (sender == _uiUndoRedoAngleStk)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.UndoRedo);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.UndoRedo);
             }
             else if (sender == _uiSavestk)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.Save);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.Save);
             }
             else if (sender == _uiNextPreviousStk)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.NextPrevious);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.NextPrevious);
             }
             else if (sender == _uilstImgsExpander)
             {
-                _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.WorkingPictures);
+                _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.WorkingPictures);
             }
         }
 
@@ -1941,7 +1941,7 @@ namespace ZALRIVIO
 
         private void _uiContextHelp_MouseLeave(object sender, MouseEventArgs e)
         {
-            _zalriVioContextHelpManager.ShowContextHelp(ContextHelpId.ZALRIVIODefaultHelp);
+            _zalrivioContextHelpManager.ShowContextHelp(ContextHelpId.ZALRIVIODefaultHelp);
         }       
 
         private void _uiHelphyperlink_Click(object sender, RoutedEventArgs e)
@@ -1952,11 +1952,11 @@ namespace ZALRIVIO
             if (_uidirListExpander.IsExpanded == false)
             {
                 _uidirListExpander.IsExpanded = true;
-                _zalriVioContextHelpManager.IsContextHelpShown = true;
+                _zalrivioContextHelpManager.IsContextHelpShown = true;
             }
             else 
             {
-                _zalriVioContextHelpManager.IsContextHelpShown = !_zalriVioContextHelpManager.IsContextHelpShown;
+                _zalrivioContextHelpManager.IsContextHelpShown = !_zalrivioContextHelpManager.IsContextHelpShown;
             }
         }
 

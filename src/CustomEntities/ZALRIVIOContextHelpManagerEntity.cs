@@ -43,7 +43,7 @@ namespace ZALRIVIO.CustomEntities {
             }
         }
 
-        private List<ZALRIVIOContextHelpEntity> _zalriVioContextHelps = new List<ZALRIVIOContextHelpEntity>();
+        private List<ZALRIVIOContextHelpEntity> _zalrivioContextHelps = new List<ZALRIVIOContextHelpEntity>();
 
         private int _pointerToContextHelpEntity = -1;
         public int PointerToContextHelpEntity {
@@ -66,8 +66,8 @@ namespace ZALRIVIO.CustomEntities {
             get {
                 // The index starts at -1 (no topic), so both bounds are checked and the getter
                 // falls back to an empty string.
-                if (_pointerToContextHelpEntity >= 0 && _pointerToContextHelpEntity < _zalriVioContextHelps.Count && _isContextHelpShown) {
-                    return _zalriVioContextHelps[_pointerToContextHelpEntity].Caption;
+                if (_pointerToContextHelpEntity >= 0 && _pointerToContextHelpEntity < _zalrivioContextHelps.Count && _isContextHelpShown) {
+                    return _zalrivioContextHelps[_pointerToContextHelpEntity].Caption;
                 }
 
                 return string.Empty;
@@ -76,8 +76,8 @@ namespace ZALRIVIO.CustomEntities {
 
         public string HelpText {
             get {
-                if (_pointerToContextHelpEntity >= 0 && _pointerToContextHelpEntity < _zalriVioContextHelps.Count && _isContextHelpShown) {
-                    return _zalriVioContextHelps[_pointerToContextHelpEntity].HelpText;
+                if (_pointerToContextHelpEntity >= 0 && _pointerToContextHelpEntity < _zalrivioContextHelps.Count && _isContextHelpShown) {
+                    return _zalrivioContextHelps[_pointerToContextHelpEntity].HelpText;
                 }
 
                 return string.Empty;
@@ -85,29 +85,29 @@ namespace ZALRIVIO.CustomEntities {
         }
 
         public ZALRIVIOContextHelpManagerEntity(bool isContextHelpShown) {
-            _zalriVioContextHelps.Clear();
+            _zalrivioContextHelps.Clear();
 
             // The resource texts hold a literal backslash followed by n, which is turned into a
             // real line break. The order of the Add calls sets each topic's index, and index 0 is
             // the default topic.
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.ZALRIVIODefaultHelp, "ZALRIVIO Red Eye Remover", ZALRIVIO.Properties.Resources.ContextHelpZALRIVIODefault.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.SidePanes, "Side Panes", ZALRIVIO.Properties.Resources.ContextHelpSidePanes.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.WorkingPictures, "Working Pictures", ZALRIVIO.Properties.Resources.ContextHelpWorkingPictures.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.PicturePane, "Picture Pane", ZALRIVIO.Properties.Resources.ContextHelpPicturePane.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.DisplaySelection, "Display Selection", ZALRIVIO.Properties.Resources.ContextHelpDisplaySelection.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Zoom, "Zoom", ZALRIVIO.Properties.Resources.ContextHelpZoom.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.RemoveRedEyes, "Remove Red Eyes", ZALRIVIO.Properties.Resources.ContextHelpRemoveRedEyes.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Improve, "Improve", ZALRIVIO.Properties.Resources.ContextHelpImprove.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Rotate, "Rotate", ZALRIVIO.Properties.Resources.ContextHelpRotate.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.UndoRedo, "Undo / Redo", ZALRIVIO.Properties.Resources.ContextHelpUndoRedo.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Save, "Save", ZALRIVIO.Properties.Resources.ContextHelpSave.Replace("\\n", "\n")));
-            _zalriVioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.NextPrevious, "Next / Previous", ZALRIVIO.Properties.Resources.ContextHelpNextPrevious.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.ZALRIVIODefaultHelp, "ZALRIVIO Red Eye Remover", ZALRIVIO.Properties.Resources.ContextHelpZALRIVIODefault.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.SidePanes, "Side Panes", ZALRIVIO.Properties.Resources.ContextHelpSidePanes.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.WorkingPictures, "Working Pictures", ZALRIVIO.Properties.Resources.ContextHelpWorkingPictures.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.PicturePane, "Picture Pane", ZALRIVIO.Properties.Resources.ContextHelpPicturePane.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.DisplaySelection, "Display Selection", ZALRIVIO.Properties.Resources.ContextHelpDisplaySelection.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Zoom, "Zoom", ZALRIVIO.Properties.Resources.ContextHelpZoom.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.RemoveRedEyes, "Remove Red Eyes", ZALRIVIO.Properties.Resources.ContextHelpRemoveRedEyes.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Improve, "Improve", ZALRIVIO.Properties.Resources.ContextHelpImprove.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Rotate, "Rotate", ZALRIVIO.Properties.Resources.ContextHelpRotate.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.UndoRedo, "Undo / Redo", ZALRIVIO.Properties.Resources.ContextHelpUndoRedo.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.Save, "Save", ZALRIVIO.Properties.Resources.ContextHelpSave.Replace("\\n", "\n")));
+            _zalrivioContextHelps.Add(new ZALRIVIOContextHelpEntity(ContextHelpId.NextPrevious, "Next / Previous", ZALRIVIO.Properties.Resources.ContextHelpNextPrevious.Replace("\\n", "\n")));
 
             // Sets the field, not the property, so no change events are raised while constructing.
             _isContextHelpShown = isContextHelpShown;
 
             // Selects the default topic at index 0.
-            if (_zalriVioContextHelps.Count > 0) {
+            if (_zalrivioContextHelps.Count > 0) {
                 PointerToContextHelpEntity = 0;
             }
         }
@@ -117,8 +117,8 @@ namespace ZALRIVIO.CustomEntities {
         /// the first match wins.
         /// </summary>
         public void ShowContextHelp(ContextHelpId contextHelpId) {
-            if (_zalriVioContextHelps.Any(d => d.HelpId == contextHelpId)) {
-                PointerToContextHelpEntity = _zalriVioContextHelps.FindIndex(d => d.HelpId == contextHelpId);
+            if (_zalrivioContextHelps.Any(d => d.HelpId == contextHelpId)) {
+                PointerToContextHelpEntity = _zalrivioContextHelps.FindIndex(d => d.HelpId == contextHelpId);
             }
         }
 
