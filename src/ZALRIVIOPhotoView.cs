@@ -398,7 +398,6 @@ namespace ZALRIVIO
             }
             if (launchWiz.HasValue && launchWiz.Value)
             {
-                string folderName = _wizControl.DirectoryFullPath;
                 WizardFixOption fixOption = _wizControl.FixOption;
                 // FixAll adds the folder with red-eye correction on load. Any other choice just
                 // opens and selects it.
@@ -574,7 +573,7 @@ namespace ZALRIVIO
                 persistConfigSchemaEntity.IsFolderPaneExpanded = _uidirListExpander.IsExpanded;
                 persistConfigSchemaEntity.IsExifPropertyPaneExpanded = _uiimgPropertiesExpander.IsExpanded;
                 persistConfigSchemaEntity.IsPhotoCollectionPaneExpanded = _uilstImgsExpander.IsExpanded;
-                persistConfigSchemaEntity.IsSideBySideModeSelected = _uiSideBySideMode.IsChecked.HasValue && _uiSideBySideMode.IsChecked.Value ? true : false;
+                persistConfigSchemaEntity.IsSideBySideModeSelected = _uiSideBySideMode.IsChecked.HasValue && _uiSideBySideMode.IsChecked.Value;
                 persistConfigSchemaEntity.IsShowWizard = _isShowWizard;
                 persistConfigSchemaEntity.Folders = new List<ZALRIVIO.Utilities.FolderEntity>();
                 // Folders are stored in list order and reopened in that order at next start.
@@ -744,7 +743,7 @@ namespace ZALRIVIO
             double windowWidth = this.Width;
             // Uses the declared Width, not ActualWidth. For the 1024-wide window in XAML with
             // 100-wide thumbnails, 10.24 rounds up to 11.
-            _noOfImages = (int)Math.Ceiling((double)windowWidth / _imageThumbNailSizeWidth);
+            _noOfImages = (int)Math.Ceiling(windowWidth / _imageThumbNailSizeWidth);
         }
 
         void Window_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -1091,7 +1090,7 @@ namespace ZALRIVIO
                 {
                     _uiSaveButton.IsEnabled = imgDir.ThumbNailImages.Any(d => d.IsChanged == true);
                     // Previous and Next need at least one photo.
-                    _uiPreviousButton.IsEnabled = _uiNextButton.IsEnabled = (imgDir.ThumbNailImages.Count > 0) ? true : false;
+                    _uiPreviousButton.IsEnabled = _uiNextButton.IsEnabled = imgDir.ThumbNailImages.Count > 0;
                 }
                 SelectArgsSelectedFileInPhotoList();
                 _selectUnSelectImagesInProgress = true;
@@ -1322,7 +1321,7 @@ namespace ZALRIVIO
                 _uiChangedImageInFocus.SetValue(Grid.ColumnSpanProperty, 3);
                 if (_stackManagerForCurrentImageStateEntity != null)
                 {
-                    _uiToggle.IsEnabled = _stackManagerForCurrentImageStateEntity.CanUndo ? true : false;
+                    _uiToggle.IsEnabled = _stackManagerForCurrentImageStateEntity.CanUndo;
                 }
                 else
                 {
@@ -1687,8 +1686,8 @@ namespace ZALRIVIO
                 ImageSaveOptions saveOption = replaceOriginalWin.SaveOption;
                 // Overwriting passes an empty folder path. Otherwise the folder chosen in the
                 // dialog is used.
-                bool isOverwrite = folderSaveOption == ImageSaveSelectionOption.Overwrite ? true : false;
-                string folderPathToWrite = (isOverwrite == false) ? replaceOriginalWin.SaveInFolderPath : string.Empty;
+                bool isOverwrite = folderSaveOption == ImageSaveSelectionOption.Overwrite;
+                string folderPathToWrite = !isOverwrite ? replaceOriginalWin.SaveInFolderPath : string.Empty;
                 _zalrivioProgressDialog.ShowProgressDialogCrossThread("Saving...");
                 _zalrivioProgressDialog.UpdateStatusCrossThread(Properties.Resources.Progressbar_SavingImagesStart);
                 int noOfImgsProcessed = 0;

@@ -46,7 +46,7 @@ namespace ZALRIVIO.SerializationExtensions
             XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
 
             T obj = (T)xs.Deserialize(memoryStream);
-            return (T)obj;
+            return obj;
         }
     }
 }

@@ -109,7 +109,7 @@ namespace ZALRIVIO.CustomEntities
                 }
             }
 
-            if (isOriImageRotated && isChangedImageRotated != false)
+            if (isOriImageRotated && isChangedImageRotated)
             {
                 var newRotatedImage = new ImageStateEntity(rotatedOriImage, rotatedChImage, ImageCorrectedMode.Rotated, isCorrected: true);
                 List<string> pushErr = null;
@@ -170,11 +170,10 @@ namespace ZALRIVIO.CustomEntities
                                 {
 
                                     var delErr = string.Empty;
-                                    var isEirissCopyImage = true;
-                                    isEirissCopyImage = FileUtility.DeleteFile(newPathToSave, out delErr);
+                                    var isOutputDeleted = FileUtility.DeleteFile(newPathToSave, out delErr);
                                     // If the output cannot be deleted, a fresh temp path receives
                                     // the copy instead.
-                                    if (!isEirissCopyImage)
+                                    if (!isOutputDeleted)
                                     {
                                         newPathToSave = FileUtility.GetNewTempDirPathToSaveImage(OriginalImageStateEntity.ImageFilePath, contextString);
                                     }
@@ -183,9 +182,9 @@ namespace ZALRIVIO.CustomEntities
                                         break;
                                     }
                                 }
-                                var correctedImageS = new ImageStateEntity(originalImageFilePath, newPathToSave, imgCorrMode, true);
+                                var correctedImageState = new ImageStateEntity(originalImageFilePath, newPathToSave, imgCorrMode, true);
                                 List<string> pushErr = null;
-                                if (Push(correctedImageS, out pushErr))
+                                if (Push(correctedImageState, out pushErr))
                                 {
                                     isCorrected = true;
                                 }
@@ -195,9 +194,9 @@ namespace ZALRIVIO.CustomEntities
                         case ImageCorrectedMode.Build77:
                             if (this.RemoveRedEyeUsingBuild77(contextString + "_b", out newPathToSave, out errorMessage))
                             {
-                                var correctedImageS = new ImageStateEntity(originalImageFilePath, newPathToSave, imgCorrMode, true);
+                                var correctedImageState = new ImageStateEntity(originalImageFilePath, newPathToSave, imgCorrMode, true);
                                 List<string> pushErr = null;
-                                if (Push(correctedImageS, out pushErr))
+                                if (Push(correctedImageState, out pushErr))
                                 {
                                     isCorrected = true;
                                 }
@@ -258,7 +257,7 @@ namespace ZALRIVIO.CustomEntities
                 newImagePathToSave = FileUtility.GetNewTempDirPathToSaveImage(OriginalImageStateEntity.ImageFilePath, contextString);
                 var imagePathToCorrect = SelectedEntity != null ? SelectedEntity.ImageFilePath : OriginalImageStateEntity.ImageFilePath;
                 // The service is disposed when correction ends, whether or not it succeeded.
-                using (var build77CorrectionService = new Build77Correction(((App)(Application.Current)).WindHandleForZALRIVIO))
+                using (var build77CorrectionService = new Build77Correction(((App)Application.Current).WindHandleForZALRIVIO))
                 {
                     if (build77CorrectionService.AutoCorrectBitmap(imagePathToCorrect, newImagePathToSave, CompressionLevel))
                     {

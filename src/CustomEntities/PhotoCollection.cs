@@ -199,7 +199,7 @@ namespace ZALRIVIO.CustomEntities
 
         private void DisposeDeletedImages()
         {
-            if (this != null && this.Count > 0)
+            if (this.Count > 0)
             {
                 // Iterating backwards keeps the remaining indices valid while items are removed.
                 for (int i = this.Count - 1; i >= 0; i--)
@@ -214,7 +214,7 @@ namespace ZALRIVIO.CustomEntities
 
         public void DisposeAllImagesModifications()
         {
-            if (this != null && this.Count > 0)
+            if (this.Count > 0)
             {
                 for (int i = this.Count - 1; i >= 0; i--)
                 {

@@ -123,7 +123,7 @@ namespace ZALRIVIO.CustomEntities
             // Any entry on the stack marks the photo changed, and an empty stack clears the flag.
             // IsChanged is set before ImageStackModified fires, so listeners read the updated
             // value.
-            IsChanged = _stackManagerImageStateEntity.StackCount > 0 ? true : false;
+            IsChanged = _stackManagerImageStateEntity.StackCount > 0;
             if (ImageStackModified != null)
                 ImageStackModified(this, null);
         }

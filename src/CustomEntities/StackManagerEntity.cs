@@ -220,7 +220,7 @@ namespace ZALRIVIO.CustomEntities
             if (_stack.Count > 0)
             {
                 // Captured before the loop, which removes it from the list.
-                var tmp = (SelectedEntityIndex < 0) ? null : SelectedEntity;
+                var selectedEntity = (SelectedEntityIndex < 0) ? null : SelectedEntity;
 
                 var delErr = string.Empty;
 
@@ -245,10 +245,10 @@ namespace ZALRIVIO.CustomEntities
                         }
                     }
                 }
-                if (tmp != null)
+                if (selectedEntity != null)
                 {
                     var pushErr = new List<string>();
-                    if (!Push(tmp, out pushErr))
+                    if (!Push(selectedEntity, out pushErr))
                     {
                         isStackPushed = false;
                         errMsgs.AddRange(pushErr);
