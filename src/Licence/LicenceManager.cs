@@ -197,14 +197,14 @@ namespace ZALRIVIO.Licence
             MessageBoxResult msgRes = CustomWindowDialog.CustomMessageBox.ShowWarning(null, Properties.Resources.UpdatesAvailable);
             if (msgRes == MessageBoxResult.Yes)
             {
-                ZalrivioProgress ip = (Application.Current as App).GlobalZalrivioProgressDialog;
-                ip.ShowProgressDialogCrossThread("ZALRIVIO Updates");
-                ip.UpdateStatusCrossThread("Downloading updates...");
+                ZalrivioProgress progressDialog = (Application.Current as App).GlobalZalrivioProgressDialog;
+                progressDialog.ShowProgressDialogCrossThread("ZALRIVIO Updates");
+                progressDialog.UpdateStatusCrossThread("Downloading updates...");
 
 
-                ip.UpdateStatusCrossThread("Downloading updates...");
+                progressDialog.UpdateStatusCrossThread("Downloading updates...");
                 
-                ip.UpdateStatusCrossThread("Downloading updates...");
+                progressDialog.UpdateStatusCrossThread("Downloading updates...");
 
                 string msiTempFile = System.IO.Path.GetTempFileName();
                 FileInfo tempMsiFileInfo = new FileInfo(msiTempFile);
@@ -229,15 +229,15 @@ namespace ZALRIVIO.Licence
        
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            BackgroundWorker abck = sender as BackgroundWorker;
-            ProductUpdateManifest PumUpgradeManifest = e.Argument as ProductUpdateManifest;
+            BackgroundWorker worker = sender as BackgroundWorker;
+            ProductUpdateManifest upgradeManifest = e.Argument as ProductUpdateManifest;
             string errMessage = string.Empty;
 
 
-            if ((abck != null) && PumUpgradeManifest != null)
+            if ((worker != null) && upgradeManifest != null)
             {
 
-                bool isSucessFull= FileUtility.SaveFileFromURL(PumUpgradeManifest.DownloadLink, _finalFileToSave, out errMessage);
+                bool isSucessFull= FileUtility.SaveFileFromURL(upgradeManifest.DownloadLink, _finalFileToSave, out errMessage);
 
                 if (!(isSucessFull) && System.IO.File.Exists(_finalFileToSave))
                 {
@@ -249,12 +249,8 @@ namespace ZALRIVIO.Licence
        
             void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
             {
-                ZalrivioProgress ip = (Application.Current as App).GlobalZalrivioProgressDialog;
-                ip.HideProgressDialogCrossThread();
-
-                ProcessStartInfo psi = new ProcessStartInfo();
-                psi.FileName = _finalFileToSave;
-                psi.UseShellExecute = false;
+                ZalrivioProgress progressDialog = (Application.Current as App).GlobalZalrivioProgressDialog;
+                progressDialog.HideProgressDialogCrossThread();
 
             
 
@@ -335,11 +331,11 @@ namespace ZALRIVIO.Licence
                     Assembly executingAssembly = Assembly.GetExecutingAssembly();
                     Version appInitialVersion = executingAssembly.GetName().Version;
 
-                    ProductUpdate gwpu = new ProductUpdate(manifestPath, appInitialVersion);
-                    if (gwpu.UpdateManifest != null)
+                    ProductUpdate productUpdate = new ProductUpdate(manifestPath, appInitialVersion);
+                    if (productUpdate.UpdateManifest != null)
                     {
                      
-                       (Application.Current as App).Dispatcher.Invoke(new UpdateApplicationDel(UpdateApplication), DispatcherPriority.Normal, gwpu.UpdateManifest);
+                       (Application.Current as App).Dispatcher.Invoke(new UpdateApplicationDel(UpdateApplication), DispatcherPriority.Normal, productUpdate.UpdateManifest);
                     }
 
                     
