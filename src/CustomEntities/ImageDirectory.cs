@@ -116,14 +116,13 @@ namespace ZALRIVIO.CustomEntities
                 // These receive each image's out values, and every iteration overwrites the
                 // previous ones.
                 int noOfRedEyeRegionsFixed = 0;
-                string suggestedFileToSel = string.Empty;
-                List<string> suggestedFileToSelList = new List<string>();
+                string correctionErrMsg = string.Empty;
                 int noOfImageWentThrough = 0; 
                 foreach (PhotoSnapShot eachPhotoSnapShot in ThumbNailImages)
                 {
                     noOfImageWentThrough++;
                     ((App)Application.Current).GlobalZalrivioProgressDialog.UpdateStatusCrossThread(string.Format(Properties.Resources.Progressbar_ProcessingImages, noOfImageWentThrough.ToString(), ThumbNailImages.Count().ToString()));
-                    eachPhotoSnapShot.StackManagerImageStateEntity.RemoveRedEye(out suggestedFileToSel, out noOfRedEyeRegionsFixed, ThumbNailImages.Count);
+                    eachPhotoSnapShot.StackManagerImageStateEntity.RemoveRedEye(out correctionErrMsg, out noOfRedEyeRegionsFixed, ThumbNailImages.Count);
                 }
 
                 // If RemoveRedEye throws, neither this reset nor hiding the dialog happens.
