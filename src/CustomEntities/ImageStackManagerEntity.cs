@@ -340,9 +340,9 @@ namespace ZALRIVIO.CustomEntities
                         newFilePath = FileUtility.GetNewPathToSaveImage(dirFullPath, newFilePath, string.Empty);
                     }
 
-                    var delErr = string.Empty;
+                    var copyErr = string.Empty;
 
-                    if (ZALRIVIO.Utilities.FileUtility.CopyFile(modFilePath, newFilePath, true, out delErr))
+                    if (ZALRIVIO.Utilities.FileUtility.CopyFile(modFilePath, newFilePath, true, out copyErr))
                     {
                         isValueSaved = true;
                         if (IsOverride && OriginalImageOverrided != null)
@@ -353,7 +353,7 @@ namespace ZALRIVIO.CustomEntities
                     else
                     {
                         retVal = false;
-                        errMsgs.Add(delErr + " : " + OriginalImageStateEntity.OriginalImageFilePath);
+                        errMsgs.Add(copyErr + " : " + OriginalImageStateEntity.OriginalImageFilePath);
                     }
                 }
 

@@ -145,13 +145,13 @@ namespace ZALRIVIO.Utilities
                         ZALRIVIOBitmapRowOrder bitmapRowOrder = bmpData.Stride < 0 ? ZALRIVIOBitmapRowOrder.ZALRIVIO_BOTTOM_Row_First : ZALRIVIOBitmapRowOrder.ZALRIVIO_TOP_Row_First;
                         // The marshaller keeps the delegate alive only for this synchronous call,
                         // so the library must not call it back afterwards.
-                        ZALRIVIOCallBackDelegate pass_func = new ZALRIVIOCallBackDelegate(ZALRIVIOCallBackFun);
+                        ZALRIVIOCallBackDelegate callBack = new ZALRIVIOCallBackDelegate(ZALRIVIOCallBackFun);
                         // The final 0 is handed back to the callback as its pointerToStruct
                         // argument.
                         ZALRIVIOError result = ZALRIVIOAutoCorrectBitmap(_anZALRIVIOSessionPtr,
                             bitmap.Width, bitmap.Height, ptr,
                             ZALRIVIOBitmatPixelFormat.ZALRIVIO_BGR8,
-                            bitmapRowOrder, 4, pass_func, 0);
+                            bitmapRowOrder, 4, callBack, 0);
                         // The bits stay locked while the library works on them; unlocking a
                         // ReadWrite lock writes the corrected pixels back into the bitmap.
                         bitmap.UnlockBits(bmpData);
