@@ -43,7 +43,6 @@ namespace ZALRIVIO.SerializationExtensions
         {
             XmlSerializer xs = new XmlSerializer(typeof(T), extraTypes);
             MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(xml));
-            XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
 
             T obj = (T)xs.Deserialize(memoryStream);
             return obj;
