@@ -23,7 +23,7 @@ namespace ZALRIVIO.Utilities
                 var fileStream = new MemoryStream(FileUtility.LoadImageData(photoToRotate.Path));
 
 
-                var decoder = BitmapFrame.Create(fileStream) as BitmapSource;
+                var decoder = BitmapFrame.Create(fileStream);
 
                 // Freezing makes the source immutable, so it can be used from other threads.
                 decoder.Freeze();
@@ -31,8 +31,7 @@ namespace ZALRIVIO.Utilities
                 var bitMapSource = new CachedBitmap(decoder, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 // RotateTransform takes degrees. TransformedBitmap accepts only multiples of 90
                 // and throws for any other angle.
-                var bitMapFrame = BitmapFrame.Create(new TransformedBitmap(bitMapSource, new RotateTransform(angle)) as BitmapSource);
-                return bitMapFrame;
+                return BitmapFrame.Create(new TransformedBitmap(bitMapSource, new RotateTransform(angle)));
 
             }
             return null;
